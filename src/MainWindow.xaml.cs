@@ -428,6 +428,9 @@ System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configurat
 
         private void start_thread3()
         {
+            main_loop mymain_loop = new main_loop(this);
+
+            mymain_loop.ip_chenge();
         }
 
         private void start_thread4()
@@ -540,62 +543,15 @@ System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configurat
         }
 
         /// <summary>
-        /// Runs on the UI thread: the loop sleeps in one second steps and blocks the window until
-        /// stop_flag is false or the webview raises its static stop flag.
+        /// The wait for the router page runs in main_loop.ip_chenge on its own thread, so the
+        /// webview's async code keeps the UI thread; 停止 ends the wait.
         /// </summary>
         private void Button_ip_change(object sender, RoutedEventArgs e)
         {
-        webview webviewform = null;
-
-            try
-            {
-                // The key is the Japanese setting name exactly as stored in the exe.Config
-                // appSettings.
-                string routerurl = config_text_read("ルーター管理画面のurl");
-                webviewform = new webview(routerurl,this);
-       
-                webviewform.Show();
-            }
-            catch (Exception ex)
-            {
-                textbox_add(ex.Message + ex.StackTrace, 2);
-            }
-            while (true)
-            {
-                try
-                {
-                    Thread.Sleep(1000);
-
-                }
-                catch (Exception)
-                {
-
-                }
-                if (stop_flag == false)
-                {
-                    try
-                    {
-                        // webviewform stays null if construction failed; the catch then swallows
-                        // the resulting exception.
-                        webviewform.Close();
-                    }
-                    catch (Exception)
-                    {
-                        
-                    }
-                    break;
-                }
-                else
-                {
-                    Console.WriteLine(webview.webview_stop_flag);
-                    if (webview.webview_stop_flag == true)
-                    {
-                        // Reset the shared flag so the next IP change does not exit at once.
-                        webview.webview_stop_flag = false;
-                        break;
-                    }
-                }
-            }
+            stop_flag = true;
+            Thread myThread3 = new Thread(new ThreadStart(start_thread3));
+            myThread3.SetApartmentState(ApartmentState.STA);
+            myThread3.Start();
         }
 
         private void Button_ghost(object sender, RoutedEventArgs e)
