@@ -378,9 +378,6 @@ namespace WpfApp5 {
             //存在確認のために一度すべての行を読み込む
             try
             {
-                // The existing file is read as Shift_JIS, but AppendAllText below writes UTF-8, so
-                // lines written here are compared in a different encoding from the one used to
-                // read them.
                 Encoding enc = Encoding.GetEncoding("shift_jis");
                 txt_data = File.ReadAllLines(filename, enc);
 
@@ -410,7 +407,7 @@ namespace WpfApp5 {
             {
                 try
                 {
-                    File.AppendAllText(filename, url + Environment.NewLine);
+                    File.AppendAllText(filename, url + Environment.NewLine, Encoding.GetEncoding("shift_jis"));
                 }
                 catch (Exception em)
                 {
