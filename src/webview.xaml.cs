@@ -598,11 +598,12 @@ namespace WpfApp5 {
                     //あと何回取得できるか
                     string seigen_word = reg_chu_class.reg_chu_kan(html, @">(24時間内取得制限まで[0-9]+/[0-9]+回)<");
                     string seigen_st = reg_chu_class.reg_chu_kan(html, @"24時間内取得制限まで([0-9]+).[0-9]+回");
-                    // The shared quota count keeps its previous value when the page does not show
-                    // the text.
+                    // The shared quota count and page keep their previous values when the page does
+                    // not show the quota text.
                     if (!string.IsNullOrEmpty(seigen_st))
                     {
                         gyotaku_limit_count_g = seigen_st;
+                        gyotaku_limit_st_g = html;
                     }
                     _Form1.Dispatcher.Invoke(new del_mes(_Form1.textbox_add), seigen_word, 2);
 
