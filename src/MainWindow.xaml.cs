@@ -452,30 +452,6 @@ System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configurat
         }
 
         /// <summary>
-        /// Returns the first value for the key, or "" when the key is missing, since indexing a
-        /// null array throws and the catch swallows it.
-        /// </summary>
-        private string config_text_read(string keyword)
-        {
-            string[] valuestr = null;
-            string rtnstr = "";
-
-            try
-            {
-                System.Collections.Specialized.NameValueCollection appSettings = ConfigurationManager.AppSettings;
-                valuestr = appSettings.GetValues(keyword);
-                 rtnstr = valuestr[0].ToString();
-
-            }
-            catch (Exception ex)
-            {
-                Console.WriteLine(ex.Message + ex.StackTrace);
-
-            }
-            return rtnstr;
-        }
-
-        /// <summary>
         /// Only sets flags and does not interrupt a running thread; the next start after this
         /// spawns a new worker.
         /// </summary>
