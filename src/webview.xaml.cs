@@ -202,6 +202,7 @@ namespace WpfApp5 {
             }
 
             _Form1.Dispatcher.Invoke(new del_mes(_Form1.textbox_add), _input_url_g + "をGhost Archiveに登録します。", 2);
+            await navigate_wait("https://ghostarchive.org/");
             _webview_stop_flag = false;
 
             _Form1.html_write_flag = false;
@@ -840,6 +841,7 @@ namespace WpfApp5 {
             }
 
             _Form1.Dispatcher.Invoke(new del_mes(_Form1.textbox_add), _input_url_g + "をInternet Archiveに登録します。", 2);
+            await navigate_wait(config_bool_read("Internet Archiveの重複を二重チェック") ? out_put_url : "https://web.archive.org/save");
             _webview_stop_flag = false;
             _Form1.internet_archive_url = out_put_url;
             _Form1.html_write_flag = false;
@@ -1066,6 +1068,7 @@ namespace WpfApp5 {
             if (config_bool_read("重複をスルー"))
             {
                 _Form1.Dispatcher.Invoke(new del_mes(_Form1.textbox_add), out_put_url + "を取得し重複チェックします。", 2);
+                await navigate_wait(out_put_url);
 
                 //重複があるか調べる
                 int count = 0;
@@ -1265,6 +1268,28 @@ namespace WpfApp5 {
 
                 await Task.Delay(1000);
             }
+        }
+
+        /// <summary>
+        /// 指定urlに移動し、読み込み完了まで待つ
+        /// </summary>
+        /// <param name="url">移動先url</param>
+        private async Task navigate_wait(string url)
+        {
+            // The navigation that this one cancels (the page still loading) completes with
+            // OperationCanceled; only the completion of this navigation ends the wait.
+            var tcs = new TaskCompletionSource<bool>();
+            EventHandler<CoreWebView2NavigationCompletedEventArgs> handler = (sender, args) =>
+            {
+                if (args.WebErrorStatus != CoreWebView2WebErrorStatus.OperationCanceled)
+                {
+                    tcs.TrySetResult(args.IsSuccess);
+                }
+            };
+            webView.CoreWebView2.NavigationCompleted += handler;
+            webView.CoreWebView2.Navigate(url);
+            await tcs.Task;
+            webView.CoreWebView2.NavigationCompleted -= handler;
         }
 
         /// <summary>
