@@ -1,5 +1,7 @@
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
 using WpfApp5;
 using Xunit;
@@ -27,37 +29,35 @@ public class rule_tests
         Assert.Equal("", reg_chu_class.reg_chu_kan(limit_st, "(["));
     }
 
-    static int free_port()
-    {
-        TcpListener tcp = new TcpListener(IPAddress.Loopback, 0);
-        tcp.Start();
-        int port = ((IPEndPoint)tcp.LocalEndpoint).Port;
-        tcp.Stop();
-        return port;
-    }
-
-    // エラーが出るurlをスルー: status_code_subがfalseならmain2はそのurlを飛ばす
+    // エラーが出るurlをスルー: status_code_subがfalseならmain2はそのurlを飛ばす。
+    // どちらの応答も閉じるので、接続は持ち続けない
     [Fact]
     public async Task status_code_sub_tells_errors_from_pages()
     {
-        string url = "http://127.0.0.1:" + free_port() + "/";
-        using (HttpListener listener = new HttpListener())
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        string url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+        Task<bool> answer(string status) => Task.Run(async () =>
         {
-            listener.Prefixes.Add(url);
-            listener.Start();
-            Task server = Task.Run(() =>
+            using (TcpClient client = await listener.AcceptTcpClientAsync())
+            using (StreamReader reader = new StreamReader(client.GetStream()))
             {
-                foreach (int code in new[] { 200, 404 })
+                while (reader.ReadLine() != "")
                 {
-                    HttpListenerContext context = listener.GetContext();
-                    context.Response.StatusCode = code;
-                    context.Response.Close();
                 }
-            });
-            Assert.Equal((true, ""), status_code.status_code_sub(url));
-            Assert.Equal((false, "NotFound"), status_code.status_code_sub(url));
-            await server;
-        }
-        Assert.False(status_code.status_code_sub("http://127.0.0.1:" + free_port() + "/").Item1);
+                byte[] page = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Length: 4\r\nConnection: close\r\n\r\npage");
+                client.GetStream().Write(page, 0, page.Length);
+                Task<string> closed = reader.ReadLineAsync();
+                return await Task.WhenAny(closed, Task.Delay(5000)) == closed;
+            }
+        });
+        Task<bool> ok = answer("200 OK");
+        Assert.Equal((true, ""), status_code.status_code_sub(url));
+        Assert.True(await ok);
+        Task<bool> not_found = answer("404 Not Found");
+        Assert.Equal((false, "NotFound"), status_code.status_code_sub(url));
+        Assert.True(await not_found);
+        listener.Stop();
+        Assert.False(status_code.status_code_sub(url).Item1);
     }
 }
