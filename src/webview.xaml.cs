@@ -304,7 +304,7 @@ namespace WpfApp5 {
                 // reports a match ends the search.
                 if (!insertionConfirmed)
                 {
-                    insertionConfirmed = await CheckTextInsertionConfirmation("document.querySelector('#archive'', document, null, XPathResult.FIRST_ORDERED_NODE_TYPE, null).singleNodeValue.value === '" + js_escape(_input_url_g) + "';");
+                    insertionConfirmed = await CheckTextInsertionConfirmation("document.querySelector('#archive').value === '" + js_escape(_input_url_g) + "';");
                 }
                 if (!insertionConfirmed)
                 {
@@ -328,8 +328,8 @@ namespace WpfApp5 {
                     if (btn) btn.click();
                 ");
 
-                    await exe_script(@"#bodyContent > form:nth-child(3) > input:nth-child(3))', document, null, XPathResult.FIRST_ORDERED_NODE_TYPE, null).singleNodeValue.click();");
-                    await exe_script(@"document.querySelector('//*[@id=""submitButton1""]').click();");
+                    await exe_script(@"document.querySelector('#bodyContent > form:nth-child(3) > input:nth-child(3)').click();");
+                    await exe_script(@"document.evaluate('//*[@id=""submitButton1""]', document, null, XPathResult.FIRST_ORDERED_NODE_TYPE, null).singleNodeValue.click();");
 
                 }
 
@@ -449,9 +449,14 @@ namespace WpfApp5 {
             _Form1.Dispatcher.Invoke(new del_mes(_Form1.textbox_add), "ルーターにアクセスしてIP切り替えます。", 2);
 
             // The button is clicked until the page shows the connected text, then clicked until it
-            // shows the disconnected text, which makes the line drop and pick up a new IP.
+            // shows the disconnected text, which makes the line drop and pick up a new IP. 停止
+            // ends either loop.
             while (true)
             {
+                if (!_Form1.stop_flag)
+                {
+                    return;
+                }
                 await exe_script($"document.querySelector('{xpath}').click();");
                 string url = webView.CoreWebView2.Source;
                 string bodyString = await webView.CoreWebView2.ExecuteScriptAsync("document.documentElement.outerHTML");
@@ -479,8 +484,8 @@ namespace WpfApp5 {
                 {
                     try
                     {
-                        // Thread.Sleep blocks the UI thread for a second between clicks.
-                        System.Threading.Thread.Sleep(1000);
+                        // The second between clicks is awaited, so the UI thread is not blocked.
+                        await Task.Delay(1000);
                     }
                     catch (Exception e)
                     {
@@ -490,6 +495,10 @@ namespace WpfApp5 {
             }
             while (true)
             {
+                if (!_Form1.stop_flag)
+                {
+                    return;
+                }
                 await exe_script($"document.querySelector('{xpath}').click();");
                 string bodyString = await webView.CoreWebView2.ExecuteScriptAsync("document.documentElement.outerHTML");
                 string sHtmlDecoded = System.Text.RegularExpressions.Regex.Unescape(bodyString);
@@ -513,7 +522,7 @@ namespace WpfApp5 {
                 {
                     try
                     {
-                        System.Threading.Thread.Sleep(1000);
+                        await Task.Delay(1000);
                     }
                     catch (Exception e)
                     {
@@ -944,15 +953,15 @@ namespace WpfApp5 {
                     }
                 }
 
-                // Each of these texts means a capture happened. The snapshot link pattern
-                // /web/<digits>/http also matches ordinary Wayback pages, so a listing page can
-                // count as done.
+                // The save page's message, or a snapshot address /web/<digits>/http as the page's own
+                // address, means a capture happened. Listing and calendar pages only link to
+                // snapshots, so they do not count as done.
                 if (Regex.IsMatch(html, @"A snapshot was captured. Visit page", RegexOptions.IgnoreCase))
                 {
                     compbool = true;
                 }
 
-                if (Regex.IsMatch(html, @"/web/[0-9]+/https?://", RegexOptions.IgnoreCase))
+                if (Regex.IsMatch(url, @"/web/[0-9]+/https?://", RegexOptions.IgnoreCase))
                 {
                     compbool = true;
                 }
@@ -1132,7 +1141,7 @@ namespace WpfApp5 {
 
             _Form1.Dispatcher.Invoke(new del_mes(_Form1.textbox_add), _input_url_g + "をarchive_todayに登録します。", 2);
 
-            webView.CoreWebView2.Navigate(archive_today_url + "?url=" + input_url_g);
+            webView.CoreWebView2.Navigate(archive_today_url + "?url=" + System.Web.HttpUtility.UrlEncode(input_url_g));
 
             _webview_stop_flag = false;
 
