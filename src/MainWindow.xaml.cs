@@ -214,9 +214,8 @@ namespace WpfApp5
         private void read_config_file()
         {
 
-            // Relative path, so the check depends on the process working directory rather than on
-            // the exe location.
-            if (File.Exists("./クイック魚拓CS.exe.Config"))
+            // The file that ConfigurationManager reads, beside the exe whatever the working folder.
+            if (File.Exists(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile))
             {
                 try
                 {
@@ -251,7 +250,7 @@ namespace WpfApp5
         private void save_config_file()
         {
 
-            if (File.Exists("./クイック魚拓CS.exe.Config"))
+            if (File.Exists(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile))
             {
 
                 try
