@@ -42,7 +42,7 @@ public class rule_tests
             using (TcpClient client = await listener.AcceptTcpClientAsync())
             using (StreamReader reader = new StreamReader(client.GetStream()))
             {
-                while (reader.ReadLine() != "")
+                while (!string.IsNullOrEmpty(reader.ReadLine()))
                 {
                 }
                 byte[] page = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Length: 4\r\nConnection: close\r\n\r\npage");
