@@ -214,7 +214,7 @@ namespace WpfApp5
         private void read_config_file()
         {
 
-            // The file that ConfigurationManager reads, beside the exe whatever the working folder.
+            // The file that ConfigurationManager reads, beside the exe.
             if (File.Exists(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile))
             {
                 try

@@ -484,7 +484,6 @@ namespace WpfApp5 {
                 {
                     try
                     {
-                        // The second between clicks is awaited, so the UI thread is not blocked.
                         await Task.Delay(1000);
                     }
                     catch (Exception e)
@@ -954,8 +953,7 @@ namespace WpfApp5 {
                 }
 
                 // The save page's message, or a snapshot address /web/<digits>/http as the page's own
-                // address, means a capture happened. Listing and calendar pages only link to
-                // snapshots, so they do not count as done.
+                // address, means a capture happened.
                 if (Regex.IsMatch(html, @"A snapshot was captured. Visit page", RegexOptions.IgnoreCase))
                 {
                     compbool = true;
