@@ -5,7 +5,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows;
-using WpfApp5;
 
 namespace WpfApp5 {
     public partial class webview : Window {
@@ -100,7 +99,6 @@ namespace WpfApp5 {
 
             //URLにアクセス
             webView.CoreWebView2.Navigate(_url);
-            string url = webView.CoreWebView2.Source;
 
             // A router address takes the reconnect path and returns without closing the window;
             // every other address goes through the archive services in the order below.
@@ -320,8 +318,7 @@ namespace WpfApp5 {
                     // The existence check result is not used; the submit clicks below are always
                     // attempted.
                     string script = $"document.evaluate('{xpath}', document, null, XPathResult.ANY_TYPE, null).iterateNext() !== null";
-                    string result = "";
-                    result = await webView.CoreWebView2.ExecuteScriptAsync(script);
+                    await webView.CoreWebView2.ExecuteScriptAsync(script);
 
                     await webView.CoreWebView2.ExecuteScriptAsync(@"
                     const btn = document.querySelector('input[type=submit][value=""Submit for archival""]');
@@ -458,7 +455,6 @@ namespace WpfApp5 {
                     return;
                 }
                 await exe_script($"document.querySelector('{xpath}').click();");
-                string url = webView.CoreWebView2.Source;
                 string bodyString = await webView.CoreWebView2.ExecuteScriptAsync("document.documentElement.outerHTML");
                 string sHtmlDecoded = System.Text.RegularExpressions.Regex.Unescape(bodyString);
                 var stSpritData = new string[] { "div" };
@@ -537,19 +533,6 @@ namespace WpfApp5 {
         /// </summary>
         private async Task gyotaku()
         {
-            string urlEnc = "";
-            try
-            {
-                // An encoding failure leaves urlEnc empty.
-                urlEnc = System.Web.HttpUtility.UrlEncode(input_url_g);
-            }
-            catch (Exception e)
-            {
-
-            }
-            string get_url = "";
-            get_url = "https://megalodon.jp/?url=" + urlEnc;
-
             if (!_Form1.stop_flag)
             {
                 return;
@@ -563,9 +546,8 @@ namespace WpfApp5 {
             //重複チェック実施
             _webview_stop_flag = false;
             bool dup_bool = true;
-            string enc_url = _input_url_g;
             //urlエンコードします。 &を超かい
-            enc_url = System.Web.HttpUtility.UrlEncode(enc_url);
+            string enc_url = System.Web.HttpUtility.UrlEncode(_input_url_g);
             //重複を見るための魚拓のurl
             string out_put_url = "https://megalodon.jp/?url=" + enc_url;
             // This lookup URL is also the one written to the log, not the finished snapshot
@@ -967,8 +949,7 @@ namespace WpfApp5 {
                 //完了メッセージ
                 string xpath = "/html/body/div[3]/div[2]/div/div[2]/span/a";
                 string script = $"document.evaluate('{xpath}', document, null, XPathResult.ANY_TYPE, null).iterateNext() !== null";
-                string result = "";
-                result = await webView.CoreWebView2.ExecuteScriptAsync(script);
+                string result = await webView.CoreWebView2.ExecuteScriptAsync(script);
 
                 if (result.Equals("true"))
                 {
@@ -1063,13 +1044,11 @@ namespace WpfApp5 {
                 return;
             }
             //URLエンコード
-            string dec_url = _input_url_g;
-            dec_url = dec_url.Replace("://", "%3A%2F%2F");
-            dec_url = dec_url.Replace("/", "%2F");
-            //取得先検索用URL
-            String top_url = _input_url_g;
+            string enc_url = _input_url_g;
+            enc_url = enc_url.Replace("://", "%3A%2F%2F");
+            enc_url = enc_url.Replace("/", "%2F");
             //チェック対象URL
-            string out_put_url = archive_today_url + dec_url;
+            string out_put_url = archive_today_url + enc_url;
             _Form1.today_url = out_put_url;
 
             if (config_bool_read("重複をスルー"))
@@ -1375,7 +1354,6 @@ namespace WpfApp5 {
 
         private void CoreWebView2_WebResourceRequested(object sender, CoreWebView2WebResourceRequestedEventArgs e)
         {
-            string uri = e.Request.Uri;
             e.Response = webView.CoreWebView2.Environment.CreateWebResourceResponse(
                                     new MemoryStream(Encoding.UTF8.GetBytes("<html><body><div>WebView2 resoponse test</div><</body></html>")),
                                     200, "OK", "Content-Type: text/html, X-Hello:World");
