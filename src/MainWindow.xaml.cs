@@ -220,9 +220,6 @@ namespace WpfApp5
                 try
                 {
                     NameValueCollection appSettings = ConfigurationManager.AppSettings;
-                    string[] setstr = null;
-
-                    bool_to_text myconvert = new bool_to_text();
                 }
                 catch (Exception ex)
                 {
@@ -257,8 +254,6 @@ namespace WpfApp5
                 {
                     System.Configuration.Configuration config =
 System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None);
-
-                    AppSettingsSection _appSettings = config.AppSettings;
 
                     // Modified mode writes only settings changed since the file was loaded.
                     config.Save(ConfigurationSaveMode.Modified);
